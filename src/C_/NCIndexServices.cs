@@ -27,7 +27,8 @@ namespace PELNEVAN
                 myBinding.Security.Transport.ProtectionLevel = System.Net.Security.ProtectionLevel.None;
                 myBinding.ReceiveTimeout = new TimeSpan(1, 0, 0, 0);
                 myBinding.SendTimeout = new TimeSpan(1, 0, 0, 0);
-                myBinding.ReliableSession.InactivityTimeout = new TimeSpan(1, 0, 0, 0);
+                if (myBinding.ReliableSession != null)
+                    myBinding.ReliableSession.InactivityTimeout = new TimeSpan(1, 0, 0, 0);
                 myBinding.MaxReceivedMessageSize = 2147483647;
 
                 System.Xml.XmlDictionaryReaderQuotas readerQuotas = new System.Xml.XmlDictionaryReaderQuotas();
@@ -64,6 +65,7 @@ namespace PELNEVAN
             {
                 try
                 {
+                    NCIndex.DoNothing();
                 }
                 catch (Exception ex)
                 {
