@@ -1,0 +1,51 @@
+using System.Data;
+using System.Linq;
+using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
+using PELNEVAN;
+using Xunit;
+
+public class CommunicationsTests
+{
+    [Fact]
+    public void GetServiceDataCarriesDataSetThereAndBack()
+    {
+        ServiceHost host = NCIndexServer.Open();
+        try
+        {
+            Assert.True(Task.Run(Communications.InitProxy).Wait(10000));
+            DataSet ds = new DataSet();
+            DataTable dt = ds.Tables.Add();
+            dt.Columns.Add("Name");
+            dt.Rows.Add("a");
+            dt.Rows.Add("b");
+
+            DataSet answer = Communications.NCIndex.GetServiceData(ds);
+
+            Assert.Equal(new[] { "a", "b" }, answer.Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["Name"]));
+        }
+        finally
+        {
+            host.Close();
+        }
+    }
+
+    [Fact]
+    public void InitProxyRetriesUntilServiceIsUp()
+    {
+        Thread init = new Thread(Communications.InitProxy);
+        init.Start();
+        Assert.False(init.Join(1500));
+
+        ServiceHost host = NCIndexServer.Open();
+        try
+        {
+            Assert.True(init.Join(10000));
+        }
+        finally
+        {
+            host.Close();
+        }
+    }
+}
