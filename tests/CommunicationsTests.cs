@@ -2,7 +2,6 @@ using System.Data;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
-using System.Threading.Tasks;
 using PELNEVAN;
 using Xunit;
 
@@ -14,7 +13,9 @@ public class CommunicationsTests
         ServiceHost host = NCIndexServer.Open();
         try
         {
-            Assert.True(Task.Run(Communications.InitProxy).Wait(10000));
+            Thread init = new Thread(Communications.InitProxy);
+            init.Start();
+            Assert.True(init.Join(10000));
             DataSet ds = new DataSet();
             DataTable dt = ds.Tables.Add();
             dt.Columns.Add("Name");
