@@ -16,6 +16,7 @@ public class CommunicationsTests
             Thread init = new Thread(Communications.InitProxy);
             init.Start();
             Assert.True(init.Join(10000));
+            Assert.Same(Communications.NCIndex, Communications.NCIndex);
             DataSet ds = new DataSet();
             DataTable dt = ds.Tables.Add();
             dt.Columns.Add("Name");
@@ -35,11 +36,14 @@ public class CommunicationsTests
     [Fact]
     public void InitProxyRetriesUntilServiceIsUp()
     {
+        ServiceHost host = NCIndexServer.Open();
+        Communications.NCIndex.DoNothing();
+        host.Close();
         Thread init = new Thread(Communications.InitProxy);
         init.Start();
         Assert.False(init.Join(1500));
 
-        ServiceHost host = NCIndexServer.Open();
+        host = NCIndexServer.Open();
         try
         {
             Assert.True(init.Join(10000));

@@ -19,7 +19,7 @@ namespace PELNEVAN
 
             get
             {
-                if (_NCIndex != null)
+                if (_NCIndex != null && !(_NCIndex is ICommunicationObject channel && channel.State > CommunicationState.Opened))
                     return _NCIndex;
 
                 NetTcpBinding myBinding = new NetTcpBinding();
@@ -47,6 +47,9 @@ namespace PELNEVAN
                         );
 
                 INCIndex Proxy = client.CreateChannel();
+                ((ICommunicationObject)Proxy).Faulted += delegate { client.Abort(); };
+                ((ICommunicationObject)Proxy).Closed += delegate { client.Abort(); };
+                _NCIndex = Proxy;
                 return Proxy;
             }
             set
@@ -70,6 +73,8 @@ namespace PELNEVAN
                 catch (Exception ex)
                 {
                     StatUtil.HandleException(ex);
+                    if (_NCIndex is ICommunicationObject channel)
+                        channel.Abort();
                     RetryInit = true;
                 }
                 finally
