@@ -134,8 +134,8 @@ namespace PELNEVAN
                     continue;
                 }
 
-                string rowcalss = (Rowindex % 2 == 0) ? "even" : "odd";
-                sb.Append("<tr class='" + rowcalss + "'>");
+                string rowClass = (Rowindex % 2 == 0) ? "even" : "odd";
+                sb.Append("<tr class='" + rowClass + "'>");
                 for (int Colindex = 0; Colindex < dt.Columns.Count; Colindex++)
                 {
                     sb.Append("<td>");
