@@ -29,7 +29,7 @@ namespace PELNEVAN
                 myBinding.SendTimeout = new TimeSpan(1, 0, 0, 0);
                 if (myBinding.ReliableSession != null)
                     myBinding.ReliableSession.InactivityTimeout = new TimeSpan(1, 0, 0, 0);
-                myBinding.MaxReceivedMessageSize = 2147483647;
+                myBinding.MaxReceivedMessageSize = System.Int32.MaxValue;
 
                 System.Xml.XmlDictionaryReaderQuotas readerQuotas = new System.Xml.XmlDictionaryReaderQuotas();
 
